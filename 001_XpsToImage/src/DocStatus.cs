@@ -1,0 +1,11 @@
+namespace XpsToImage
+{
+    public enum DocStatus : int
+    {
+        Completed,
+        Waiting,
+        InProcess,
+        Error,
+        Stopped,
+    };
+}
