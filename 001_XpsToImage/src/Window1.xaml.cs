@@ -328,19 +328,19 @@ namespace XpsToImage
         /// </summary>
         private EldeZa.ImageFormat       GetImageFormatSelection()
         {
-            EldeZa.ImageFormat   imageFormat = EldeZa.ImageFormat.JPEG;
+            EldeZa.ImageFormat   imageFormat = EldeZa.ImageFormat.Jpeg;
 
             if (radioButtonJpeg.IsChecked == true)
             {
-                imageFormat = EldeZa.ImageFormat.JPEG;
+                imageFormat = EldeZa.ImageFormat.Jpeg;
             }
             else if (radioButtonPng.IsChecked == true)
             {
-                imageFormat = EldeZa.ImageFormat.PNG;
+                imageFormat = EldeZa.ImageFormat.Png;
             }
             else if (radioButtonGif.IsChecked == true)
             {
-                imageFormat = EldeZa.ImageFormat.GIF;
+                imageFormat = EldeZa.ImageFormat.Gif;
             }
 
             return imageFormat;
@@ -694,15 +694,15 @@ namespace XpsToImage
                     // throws.
                     EldeZa.ImageFormat   imageFormat = (EldeZa.ImageFormat)Enum.Parse(typeof(EldeZa.ImageFormat), elemSettings.GetAttribute("ImageFormat"));
                     
-                    if (imageFormat == EldeZa.ImageFormat.JPEG)
+                    if (imageFormat == EldeZa.ImageFormat.Jpeg)
                     {
                         radioButtonJpeg.IsChecked = true;
                     }
-                    else if (imageFormat == EldeZa.ImageFormat.GIF)
+                    else if (imageFormat == EldeZa.ImageFormat.Gif)
                     {
                         radioButtonGif.IsChecked = true;
                     }
-                    else if (imageFormat == EldeZa.ImageFormat.PNG)
+                    else if (imageFormat == EldeZa.ImageFormat.Png)
                     {
                         radioButtonPng.IsChecked = true;
                     }

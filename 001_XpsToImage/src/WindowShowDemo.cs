@@ -1,0 +1,10 @@
+namespace XpsToImage
+{
+    public partial class WindowShowDemo : System.Windows.Window
+    {
+        public WindowShowDemo()
+        {
+            InitializeComponent();
+        }
+    }
+}
