@@ -423,16 +423,17 @@ namespace XpsToImage
 
         /// <summary>
         /// Returns the first item in list order that is Waiting or Error, so failed items are
-        /// retried; Completed and Stopped items are skipped. Null means the queue is empty.
+        /// retried by the next run; Completed and Stopped items, and those that failed in this
+        /// run, are skipped. Null means the queue is empty.
         /// </summary>
-        private DocItem GetAWaitingDocument()
+        private DocItem GetAWaitingDocument(List<DocItem> failedItems)
         {
             lock (_docList)
             {
                 foreach (DocItem item in _docList)
                 {
-                    if (item.Status == DocStatus.Waiting   || 
-                        item.Status == DocStatus.Error     )
+                    if ((item.Status == DocStatus.Waiting   || 
+                        item.Status == DocStatus.Error     ) && !failedItems.Contains(item))
                     {
                         return item;
                     }
@@ -461,8 +462,9 @@ namespace XpsToImage
             conver.TotalUpdate += TotalChanged;
             conver.StopConversion += StopChanged;
 
+            List<DocItem> failedItems = new List<DocItem>();
             DocItem item;
-            while ( (item = GetAWaitingDocument()) != null)
+            while ( (item = GetAWaitingDocument(failedItems)) != null)
             {
                 string  pathFile = item.PathFileName;
 
@@ -473,14 +475,24 @@ namespace XpsToImage
                     item.Status = DocStatus.InProcess;
                 }
 
-                
-                conver.SaveXpsPageToBitmap(pathFile,saveToPath,imageFormat,imageQuality);
+                try
+                {
+                    conver.SaveXpsPageToBitmap(pathFile,saveToPath,imageFormat,imageQuality);
+                }
+                catch (Exception)
+                {
+                    failedItems.Add(item);
+                }
 
                 lock (item)
                 {
                     // A document that ended with Stop pressed is marked Stopped, not Completed,
-                    // and the loop then ends.
-                    if (_bStopConversion)
+                    // and the loop then ends. One the converter failed on is marked Error.
+                    if (failedItems.Contains(item))
+                    {
+                        item.Status = DocStatus.Error;
+                    }
+                    else if (_bStopConversion)
                     {
                         item.Status = DocStatus.Stopped;
                     }
@@ -574,19 +586,36 @@ namespace XpsToImage
 
             while (true)
             {
-                string[]    pathFiles = Directory.GetFiles(pathFolder, "*.xps");
+                string[]    pathFiles = new string[0];
+                // A hot folder that is removed or renamed while watched gives no files until it
+                // is back.
+                try
+                {
+                    pathFiles = Directory.GetFiles(pathFolder, "*.xps");
+                }
+                catch (IOException)
+                {
+                }
 
                 foreach (string pathFile in pathFiles)
                 {
                     string  backupPathFile = Path.Combine(pathBackup, Path.GetFileName(pathFile));
                     // A file with the same name already in Backup is deleted first, since
-                    // File.Move fails when the target exists.
-                    if (File.Exists(backupPathFile))
+                    // File.Move fails when the target exists. A file still being copied in, or
+                    // whose backup is in use, stays in the folder for the next pass.
+                    try
                     {
-                        File.Delete(backupPathFile);
-                    }
+                        if (File.Exists(backupPathFile))
+                        {
+                            File.Delete(backupPathFile);
+                        }
 
-                    File.Move(pathFile, backupPathFile);
+                        File.Move(pathFile, backupPathFile);
+                    }
+                    catch (IOException)
+                    {
+                        continue;
+                    }
 
                     lock (_docList)
                     {
@@ -665,7 +694,15 @@ namespace XpsToImage
 
             string uiFile = GetUISettingFileName();
 
-            doc.Save(uiFile);
+            // A folder the user may not write to, such as a protected program folder, keeps no
+            // settings rather than failing the close.
+            try
+            {
+                doc.Save(uiFile);
+            }
+            catch (UnauthorizedAccessException)
+            {
+            }
         }
 
         void LoadSettings()

@@ -25,14 +25,6 @@ namespace EldeZa
         public void SaveXpsPageToBitmap(string xpsFileName, string imageFolder, ImageFormat imageFormat, ImageQuality imageQuality)
         {
             XpsDocument doc = new XpsDocument(xpsFileName, FileAccess.Read);
-            FixedDocumentSequence fds = doc.GetFixedDocumentSequence();
-            // Reported once through TotalUpdate before any page is rendered, so callers can size
-            // their progress display.
-            int n = fds.DocumentPaginator.PageCount;
-            if (TotalUpdate != null)
-            {
-                TotalUpdate(this, new ProgressChangedEventArgs(n, null));
-            }
 
             int i = 0;
 
@@ -72,6 +64,15 @@ namespace EldeZa
 
             try
             {
+                FixedDocumentSequence fds = doc.GetFixedDocumentSequence();
+                // Reported once through TotalUpdate before any page is rendered, so callers can size
+                // their progress display.
+                int n = fds.DocumentPaginator.PageCount;
+                if (TotalUpdate != null)
+                {
+                    TotalUpdate(this, new ProgressChangedEventArgs(n, null));
+                }
+
                 for (int pageNumber = 0; pageNumber < n; pageNumber++)
                 {
                     DocumentPage pageDocument = fds.DocumentPaginator.GetPage(pageNumber);
@@ -112,9 +113,10 @@ namespace EldeZa
 
                     // FileMode.Create overwrites an image left by an earlier run with the same
                     // name.
-                    FileStream fs = new FileStream(fn, FileMode.Create, FileAccess.Write);
-                    encoder.Save(fs);
-                    fs.Close();
+                    using (FileStream fs = new FileStream(fn, FileMode.Create, FileAccess.Write))
+                    {
+                        encoder.Save(fs);
+                    }
 
                     encoder.Frames.Remove(frame);
                     // Forces collection after each page, so rendered pages and bitmaps are
