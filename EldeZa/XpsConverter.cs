@@ -85,7 +85,7 @@ namespace EldeZa
                     BitmapFrame frame = BitmapFrame.Create(bmp);
                     frame.Freeze();
 
-                    BitmapEncoder encoder = null; ;
+                    BitmapEncoder encoder = null;
 
                     if (imageFormat == ImageFormat.Jpeg)
                     {

@@ -456,11 +456,11 @@ namespace XpsToImage
             EldeZa.ImageFormat       imageFormat = work._imageFormat;
             EldeZa.ImageQuality      imageQuality = work._imageQuality;
             
-            EldeZa.XpsConverter      conver = new EldeZa.XpsConverter();
+            EldeZa.XpsConverter      converter = new EldeZa.XpsConverter();
 
-            conver.ProgressUpdate += ProgressChanged;
-            conver.TotalUpdate += TotalChanged;
-            conver.StopConversion += StopChanged;
+            converter.ProgressUpdate += ProgressChanged;
+            converter.TotalUpdate += TotalChanged;
+            converter.StopConversion += StopChanged;
 
             List<DocItem> failedItems = new List<DocItem>();
             DocItem item;
@@ -477,7 +477,7 @@ namespace XpsToImage
 
                 try
                 {
-                    conver.SaveXpsPageToBitmap(pathFile,saveToPath,imageFormat,imageQuality);
+                    converter.SaveXpsPageToBitmap(pathFile,saveToPath,imageFormat,imageQuality);
                 }
                 catch (Exception)
                 {
